@@ -1224,7 +1224,7 @@ public partial class BallMover : MonoBehaviour
         ballType = stageMgrScript.GetBallType();
 
         // immediate move
-        if (stageMgrScript.Get_CurrStatus() >= StageManager.GameStatus.GAME)
+        if (stageMgrScript.Get_CurrStatus() >= StageStatus.ShotStarted)
         {
             CheckRay(bShooterScript.Is1stShot());
         }

@@ -958,7 +958,7 @@ public class DataManager : MonoBehaviour
 		}
 	}
 	
-	public void DoAppsFlyerTrackRichEvent(string strEventName, string strValue) {
+	public void DoAppsFlyerTrackRichEvent(string strEventName, string strValue = "") {
 		Dictionary<string, string> eventValue = new Dictionary<string, string>();
 		eventValue.Add(strEventName, strValue);
 		AppsFlyer.trackRichEvent(strEventName, eventValue);
