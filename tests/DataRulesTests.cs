@@ -9,11 +9,6 @@ using Xunit;
 
 public class DataRulesTests
 {
-	static object Call(object o, string method, params object[] args)
-	{
-		return o.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
-	}
-
 	static string Score(int stage) { int stars = 0; int s = Play.Shared.GetScore(stage, ref stars); return s + "/" + stars; }
 
 	// Restarts the saved install with the PlayerPrefs string `key` set to `value`.
@@ -128,7 +123,7 @@ public class DataRulesTests
 		DataManager dm = DataManager.Instance;
 		StepUntil(() => dm.ad_config_active != 0);
 		Assert.Equal("3 5 3 1", $"{dm.ad_config_moregame} {dm.ad_config_review} {dm.ad_config_interad} {dm.ad_config_active}");
-		Assert.Equal(100L, Call(dm, "InterAdsRateByStage", 50, true));
+		Assert.Equal(100L, Play.Call(dm, "InterAdsRateByStage", 50, true));
 
 		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
 		free.Start();
@@ -148,7 +143,7 @@ public class DataRulesTests
 		dm.InitConfig();
 		StepUntil(() => dm.ad_config_active != 0);
 		Assert.Equal("1 2 4 1", $"{dm.ad_config_moregame} {dm.ad_config_review} {dm.ad_config_interad} {dm.ad_config_active}");
-		Assert.Equal("50 100 30", $"{Call(dm, "InterAdsRateByStage", 10, true)} {Call(dm, "InterAdsRateByStage", 11, true)} {Call(dm, "InterAdsRateByStage", 20, false)}");
+		Assert.Equal("50 100 30", $"{Play.Call(dm, "InterAdsRateByStage", 10, true)} {Play.Call(dm, "InterAdsRateByStage", 11, true)} {Play.Call(dm, "InterAdsRateByStage", 20, false)}");
 	}
 
 	[Fact]
@@ -160,14 +155,14 @@ public class DataRulesTests
 		Assert.Equal("9:16", r.widthRate + ":" + r.heightRate);
 
 		Assert.Equal("...", PlayerPrefs.GetString("AttendDate"));	// the lobby's first launch
-		Assert.Equal(1, Call(lm, "IsTodays1stAttend"));
-		Assert.Equal(0, Call(lm, "IsTodays1stAttend"));
+		Assert.Equal(1, Play.Call(lm, "IsTodays1stAttend"));
+		Assert.Equal(0, Play.Call(lm, "IsTodays1stAttend"));
 		PlayerPrefs.SetString("AttendDate", "old");
-		Assert.Equal(2, Call(lm, "IsTodays1stAttend"));
+		Assert.Equal(2, Play.Call(lm, "IsTodays1stAttend"));
 		PlayerPrefs.SetString("AttendDate", "old");
 		PlayerPrefs.SetInt("AttendDays", 7);
-		Assert.Equal(1, Call(lm, "IsTodays1stAttend"));
+		Assert.Equal(1, Play.Call(lm, "IsTodays1stAttend"));
 		PlayerPrefs.DeleteKey("AttendDate");
-		Assert.Equal(-1, Call(lm, "IsTodays1stAttend"));
+		Assert.Equal(-1, Play.Call(lm, "IsTodays1stAttend"));
 	}
 }

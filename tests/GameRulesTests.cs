@@ -10,9 +10,8 @@ public class GameRulesTests
 	const BindingFlags Priv = BindingFlags.NonPublic | BindingFlags.Instance;
 	StageManager sm;
 
-	static object Call(object o, string m, params object[] a) { return o.GetType().GetMethod(m, Priv).Invoke(o, a); }
 	// A cell made by StageManager's own (private) MakeCell, as it loads a stage.
-	void Place(int x, int y, int v, int life = 0) { Call(sm, "MakeCell", x + 4, y + 5, v, life, life); }
+	void Place(int x, int y, int v, int life = 0) { Play.Call(sm, "MakeCell", x + 4, y + 5, v, life, life); }
 	int Val(int x, int y) { int v; sm.getCellInfo(x, y, out v); return v; }
 	int Life(int x, int y) { int v; return sm.getCellInfo(x, y, out v).GetComponent<BlockBase>().GetNumLife(); }
 	static BallMover Mover() { return Host.Objects.First(o => o.name == "Ball(Clone)").GetComponent<BallMover>(); }
@@ -25,7 +24,7 @@ public class GameRulesTests
 	{
 		sm = Play.Game(1);
 		BallMover b = Mover();
-		Func<Vector2, Vector2, object[]> find = (s, e) => { var a = new object[] { 0f, 0f, 0.5f, s, e, null, null }; a[0] = (int)Call(b, "FindLineCircleIntersections", a); return a; };
+		Func<Vector2, Vector2, object[]> find = (s, e) => { var a = new object[] { 0f, 0f, 0.5f, s, e, null, null }; a[0] = (int)Play.Call(b, "FindLineCircleIntersections", a); return a; };
 		Assert.Equal(0, find(new Vector2(-1, 1), new Vector2(1, 1))[0]);
 		var one = find(new Vector2(-1, 0.5f), new Vector2(1, 0.5f));
 		Assert.Equal(1, one[0]);
@@ -46,10 +45,10 @@ public class GameRulesTests
 		Func<object[]> crack = () => new object[] { new Ray2D(src, dir), Physics2D.Raycast(src, dir, 15, 0xff), src };
 		var alone = crack();
 		Assert.Equal(new Vector2(-1, 0), ((RaycastHit2D)alone[1]).normal);	// the left face of the block at (1,0)
-		Assert.Equal(0, Call(b, "CheckAndModHitInCrack", alone));
+		Assert.Equal(0, Play.Call(b, "CheckAndModHitInCrack", alone));
 		Place(0, 0, 10, 5);
 		var gap = crack();
-		Assert.Equal(1, Call(b, "CheckAndModHitInCrack", gap));
+		Assert.Equal(1, Play.Call(b, "CheckAndModHitInCrack", gap));
 		RaycastHit2D hit = (RaycastHit2D)gap[1];
 		Assert.Equal(Vector2.down, hit.normal);
 		Near(new Vector2(0.516f, -0.48f), hit.point);

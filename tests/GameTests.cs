@@ -23,13 +23,10 @@ public class GameTests
 	// A new install with `rubies` (and `setup` done), in the game scene at `stage`, start popup left open.
 	static StageManager Load(int stage, int rubies = 0, Action setup = null)
 	{
-		Play.Start();
-		setup?.Invoke();
-		if (rubies > 0) DataManager.Instance.DoIncome(IncomeType.Shop, ItemType.Ruby, rubies);
-		Play.Shared.setStageNum(stage);
-		Host.LoadScene("Game");
-		Host.Run(0.5f);
-		return Play.Get<StageManager>("StageManager");
+		return Play.Game(stage, setup: () => {
+			setup?.Invoke();
+			if (rubies > 0) DataManager.Instance.DoIncome(IncomeType.Shop, ItemType.Ruby, rubies);
+		}, closeStart: false);
 	}
 
 	[Fact]

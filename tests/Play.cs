@@ -25,14 +25,16 @@ public static class Play
 		Assert.Equal("Lobby", Host.CurrentScene);
 	}
 
-	// From a new lobby into the game scene at `stage` (-1 classic, 99999 hundred balls), start popup closed.
-	public static StageManager Game(int stage, bool singleBottomA = false)
+	// From a new lobby (`setup` done there) into the game scene at `stage` (-1 classic, 99999 hundred
+	// balls), the start popup closed unless closeStart is false.
+	public static StageManager Game(int stage, bool singleBottomA = false, Action setup = null, bool closeStart = true)
 	{
 		Start(singleBottomA: singleBottomA);
+		setup?.Invoke();
 		Shared.setStageNum(stage);
 		Host.LoadScene("Game");
 		Host.Run(0.5f);
-		Program.Click("ButtonStart");
+		if (closeStart) Program.Click("ButtonStart");
 		return Get<StageManager>("StageManager");
 	}
 
@@ -47,6 +49,12 @@ public static class Play
 	{
 		Program.Run(FormattableString.Invariant($"drag 0 -4 {x} {y}"));
 		Host.Run(seconds);
+	}
+
+	// A private instance method, for the rules no public path reaches.
+	public static object Call(object o, string method, params object[] args)
+	{
+		return o.GetType().GetMethod(method, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(o, args);
 	}
 
 	public static bool Active(string name) { return GameObject.Find(name) != null; }
