@@ -15,15 +15,21 @@ public class LobbyTests
 		DataManager dm = DataManager.Instance;
 		Assert.Equal("0 3 3 3 3 3 4 3", $"{dm.GetRubyCount()} {dm.GetLighteningCount()} {dm.GetBallAddCount()} {dm.GetDel1LineCount()} {dm.GetLaserGemCount()} {dm.GetDefenseCount()} {dm.GetBitBalls()} {dm.GetUseBallIndex()}");
 		Assert.Equal("0", Txt("TextRubyCount"));
-		dm.DoIncome(IncomeType.Shop, ItemType.Ruby, 77);
 		Play.Shared.SaveScore(1, 50, 3);
 		Play.Shared.SaveLast(1);
+		dm.DoIncome(IncomeType.Shop, ItemType.Ruby, 77);
 
 		Play.Start(Play.Data);
 		Assert.Equal(77, DataManager.Instance.GetRubyCount());
 		Assert.Equal("77", Txt("TextRubyCount"));
 		Assert.Equal("3", Txt("TextStarCount"));
 		Assert.Equal(1, Play.Shared.GetLast());
+
+		// A new phone: the device data gone, the cloud save kept.
+		foreach (string f in System.IO.Directory.GetFiles(Play.Data)) if (!f.EndsWith("cloudsave.txt")) System.IO.File.Delete(f);
+		Play.Start(Play.Data);
+		Assert.Equal(77, DataManager.Instance.GetRubyCount());
+		Assert.Equal("3", Txt("TextStarCount"));
 	}
 
 	[Fact]
@@ -114,10 +120,7 @@ public class LobbyTests
 	public void DailyAttendRewardsOnceADay()
 	{
 		Play.Start();
-		PlayerPrefs.SetString("AttendDate", "old");	// installed on an earlier day
-		PlayerPrefs.DeleteKey("CloudDataRestoreDate");
-		PlayerPrefs.DeleteKey("DateAttendAdsReward");
-		Play.Start(Play.Data);
+		Play.Start(Play.Data);	// the install day's second lobby
 		Assert.True(Play.Active("DailyPopup"));
 		Assert.True(Play.Active("Day1"));
 		Assert.False(Play.Active("Day2"));
