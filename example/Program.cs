@@ -55,12 +55,12 @@ public static class Program
 		}
 	}
 
-	// A button by its object name, else by the text of a label below it; clicks it and runs a frame.
+	// A button by its object name, else by the text of a label below it (a stage slot's first); clicks it and runs a frame.
 	public static string Click(string name)
 	{
 		var buttons = Host.Objects.Where(o => o.activeInHierarchy && o.GetComponent<Button>() != null).ToList();
 		var go = buttons.FirstOrDefault(o => o.name == name)
-			?? buttons.FirstOrDefault(o => o.GetComponentsInChildren<Text>().Any(t => t.text == name));
+			?? buttons.OrderBy(o => o.GetComponent<StageSlot>() == null).FirstOrDefault(o => o.GetComponentsInChildren<Text>().Any(t => t.text == name));
 		if (go == null) return name + ": not found";
 		Button b = go.GetComponent<Button>();
 		if (!b.interactable) return name + ": not interactable";

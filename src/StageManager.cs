@@ -84,6 +84,7 @@ public class StageManager : MonoBehaviour {
 		undoScore = score;
 		undoTurn = turn;
 		SwitchBottomUI(false, 0);
+		BottomB.GetComponent<BottomBHandler>().SetButtonUndo(DataManager.Instance.GetRubyCount());
 		turnRunning = true;
 		shotTime = 0;
 		speedStatus = SpeedStatus.Normal;

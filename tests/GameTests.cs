@@ -200,8 +200,9 @@ public class GameTests
 	[Fact]
 	public void UndoFor200RubiesRestoresBoardAndBalls()
 	{
-		StageManager sm = Load(1, 200);
+		StageManager sm = Load(1, 100);
 		Play.Click("ButtonStart");
+		DataManager.Instance.DoIncome(IncomeType.RewardClearStage, ItemType.Ruby, 100);	// won in this game
 		string before = Board();
 		Program.Run("drag 0 -4 0.3 2");
 		Host.Run(1.5f);

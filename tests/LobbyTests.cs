@@ -54,10 +54,12 @@ public class LobbyTests
 		Assert.Equal("2: not interactable", Program.Click("2"));
 		Host.Run(0.2f);
 		Assert.Equal("Lobby", Host.CurrentScene);
-		Assert.Equal("clicked StageSlot0", Program.Click("1"));
+		Play.Shared.SaveLast(9);
+		Play.Start(Play.Data);
+		Assert.Equal("clicked StageSlot1", Program.Click("10"));	// not the ad button's count, also 10
 		Host.Run(0.5f);
 		Assert.Equal("Game", Host.CurrentScene);
-		Assert.Equal(1, Play.Get<StageManager>("StageManager").GetSelectedStage());
+		Assert.Equal(10, Play.Get<StageManager>("StageManager").GetSelectedStage());
 		Assert.False(Play.Active("PopupHelp"));
 	}
 
