@@ -134,17 +134,25 @@ public class StageManager : MonoBehaviour {
 		return cellObj[x + 4, y + 5];
 	}
 
-	// 점이 블럭이나 삼각형의 채워진 부분에 있으면 그 값, 아니면 0
+	// (x, y)에 중심을 둔 공(GetBallRadius())이 블럭이나 삼각형의 채워진 부분과 겹치면 그 값, 면에 닿기만 하거나 아니면 0
 	public int checkPosInBlockTriArea(float x, float y) {
-		int v;
-		int cx = Mathf.RoundToInt(x), cy = Mathf.RoundToInt(y);
-		getCellInfo(cx, cy, out v);
-		float dx = x - cx, dy = y - cy;
-		if (v == 0 || v > 20 || Mathf.Abs(dx) > 0.48f || Mathf.Abs(dy) > 0.48f)
-			return 0;
-		if ((v == 1 && dy <= dx) || (v == 2 && dx + dy <= 0) || (v == 3 && dy >= dx) || (v == 4 && dx + dy >= 0))
-			return 0;
-		return v;
+		int rx = Mathf.RoundToInt(x), ry = Mathf.RoundToInt(y);
+		for (int cx = rx - 1; cx <= rx + 1; cx++) for (int cy = ry - 1; cy <= ry + 1; cy++) {
+			int v;
+			getCellInfo(cx, cy, out v);
+			if (v == 0 || v > 20)
+				continue;
+			Vector2 p = new Vector2(x - cx, y - cy);
+			Vector2 q = new Vector2(Mathf.Clamp(p.x, -0.48f, 0.48f), Mathf.Clamp(p.y, -0.48f, 0.48f));	// 사각형에서 가장 가까운 점
+			Vector2 n = new Vector2(v == 1 || v == 4 ? -1 : 1, v < 3 ? 1 : -1);	// 삼각형의 채워진 쪽
+			if (v < 5 && Vector2.Dot(q, n) < 0) {	// 그 점이 빈 쪽이면 가장 가까운 점은 대각선 위
+				Vector2 d = new Vector2(n.y, -n.x);
+				q = d * Mathf.Clamp(Vector2.Dot(p, d) / 2, -0.48f, 0.48f);
+			}
+			if ((p - q).magnitude < GetBallRadius() - 0.0001f)
+				return v;
+		}
+		return 0;
 	}
 
 	public int GetNumOfGems() {

@@ -129,8 +129,13 @@ public class GameRulesTests
 		}
 		Place(1, 0, 28);
 		Place(2, 0, 23);
+		// a ball of radius 0.15 that overlaps a block or a triangle's solid half; touching a face is no overlap
+		Assert.Equal(1, sm.checkPosInBlockTriArea(-3.9f, -0.1f));	// 0.14 from Tri1's slanted face
+		Assert.Equal(0, sm.checkPosInBlockTriArea(-3.89f, -0.11f));	// 0.156 from it
 		Assert.Equal(10, sm.checkPosInBlockTriArea(0.45f, 4.6f));
-		Assert.Equal(0, sm.checkPosInBlockTriArea(0.5f, 5));	// the gap between two blocks
+		Assert.Equal(10, sm.checkPosInBlockTriArea(0.5f, 5));	// the gap between two blocks
+		Assert.Equal(10, sm.checkPosInBlockTriArea(0.5f, 4.38f));
+		Assert.Equal(0, sm.checkPosInBlockTriArea(0.5f, 4.37f));	// touching their bottom faces
 		Assert.Equal(0, sm.checkPosInBlockTriArea(1, 0));
 		Assert.Equal(0, sm.checkPosInBlockTriArea(3, 0));
 		Assert.Equal(2, sm.GetNumOfGems());
