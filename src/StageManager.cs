@@ -134,7 +134,7 @@ public class StageManager : MonoBehaviour {
 		return cellObj[x + 4, y + 5];
 	}
 
-	// (x, y)에 중심을 둔 공(GetBallRadius())이 블럭이나 삼각형의 채워진 부분과 겹치면 그 값, 면에 닿기만 하거나 아니면 0
+	// (x, y)에 중심을 둔 공(반지름 GetBallRadius())이 블럭이나 삼각형의 채워진 부분과 겹치면 그 값, 면에 닿기만 하거나 떨어져 있으면 0
 	public int checkPosInBlockTriArea(float x, float y) {
 		int rx = Mathf.RoundToInt(x), ry = Mathf.RoundToInt(y);
 		for (int cx = rx - 1; cx <= rx + 1; cx++) for (int cy = ry - 1; cy <= ry + 1; cy++) {
