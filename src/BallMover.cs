@@ -1334,7 +1334,7 @@ public partial class BallMover : MonoBehaviour
 
         // The sprite spin advances every second frame. rotatingAmount keeps growing by 30, so each
         // Rotate call turns the sprite further than the one before.
-        if (spriteRotating && frameCntRotating == frameCnt)
+        if (spriteRotating && frameCntRotating <= frameCnt)
         {
             rotatingAmount += 30f;
             transform.GetChild(0).transform.Rotate(0f, 0f, rotatingAmount);

@@ -166,8 +166,10 @@ public class BallShooter : MonoBehaviour {
 	public void PausingBalls(bool yesorno) {
 		pauseShooting = yesorno;
 		// Resuming restarts the coroutine, because Shooting exits rather than waits while paused;
-		// numNeedShooting keeps how many are still to be fired.
+		// one still waiting out its 0.02 s is stopped first. numNeedShooting keeps how many are
+		// still to be fired.
 		if (!yesorno && numNeedShooting != 0) {
+			StopAllCoroutines();
 			StartCoroutine(Shooting());
 		}
 
@@ -221,7 +223,7 @@ public class BallShooter : MonoBehaviour {
 		objNumBalls = GameObject.Find("NumBalls");
 		objNumBallsTextMesh = objNumBalls.GetComponent<TextMesh>();
 
-		ballSprite = Resources.LoadAll<Sprite>("balls\\balls");
+		ballSprite = Resources.LoadAll<Sprite>("balls/balls");
 
 		orgPosition = transform.position;
 
@@ -506,9 +508,11 @@ public class BallShooter : MonoBehaviour {
 
 	void WithdrawBalls() {
 		// If the volley was cut short, StageManager still gets the shot-end notice it would
-		// otherwise miss.
+		// otherwise miss, and the turn's bonus balls are taken back as at the last ball.
 		if (numNeedShooting != 0) {
 			numNeedShooting = 0;
+			numOfBalls -= numOfBonusBalls;
+			numOfBonusBalls = 0;
 			stageMgrScript.CurrStatus_ShotEnd();
 		}
 

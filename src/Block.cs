@@ -8,7 +8,7 @@ public class Block : BlockBase {
 
 	public override void LoadMyOwnResources() {
 		mySpriteRenderer = gameObject.GetComponent<SpriteRenderer>();
-		bricks = Resources.LoadAll<Sprite>("sprite\\bricks");
+		bricks = Resources.LoadAll<Sprite>("sprite/bricks");
 	}
 
 	public override void SetMyOwnColor() {

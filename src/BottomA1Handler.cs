@@ -51,16 +51,16 @@ public class BottomA1Handler : MonoBehaviour
         stageMgr = GameObject.Find("StageManager");
         stageMgrScript = stageMgr.GetComponent<StageManager>();
 
-        sprLighteningOn = Resources.Load<Sprite>("sprite\\item_lighting00");
-        sprLighteningOff = Resources.Load<Sprite>("sprite\\item_lighting01");
-        sprBallAddOn = Resources.Load<Sprite>("sprite\\item_ball00");
-        sprBallAddOff = Resources.Load<Sprite>("sprite\\item_ball01");
-        sprDel1LineOn = Resources.Load<Sprite>("sprite\\item_del1line00");
-        sprDel1LineOff = Resources.Load<Sprite>("sprite\\item_del1line01");
-        sprLaserGemOn = Resources.Load<Sprite>("sprite\\item_lasergem00");
-        sprLaserGemOff = Resources.Load<Sprite>("sprite\\item_lasergem01");
-        sprDefenseOn = Resources.Load<Sprite>("sprite\\item_defense00");
-        sprDefenseOff = Resources.Load<Sprite>("sprite\\item_defense01");
+        sprLighteningOn = Resources.Load<Sprite>("sprite/item_lighting00");
+        sprLighteningOff = Resources.Load<Sprite>("sprite/item_lighting01");
+        sprBallAddOn = Resources.Load<Sprite>("sprite/item_ball00");
+        sprBallAddOff = Resources.Load<Sprite>("sprite/item_ball01");
+        sprDel1LineOn = Resources.Load<Sprite>("sprite/item_del1line00");
+        sprDel1LineOff = Resources.Load<Sprite>("sprite/item_del1line01");
+        sprLaserGemOn = Resources.Load<Sprite>("sprite/item_lasergem00");
+        sprLaserGemOff = Resources.Load<Sprite>("sprite/item_lasergem01");
+        sprDefenseOn = Resources.Load<Sprite>("sprite/item_defense00");
+        sprDefenseOff = Resources.Load<Sprite>("sprite/item_defense01");
 
         buttonLightening = GameObject.Find("button_lighting");
         buttonBallAdd = GameObject.Find("button_balls");

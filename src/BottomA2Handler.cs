@@ -29,8 +29,8 @@ public class BottomA2Handler : MonoBehaviour
         stageMgrScript = stageMgr.GetComponent<StageManager>();
         dragBall = GameObject.Find("DragBall");
 
-        sprGoldenAimOn = Resources.Load<Sprite>("sprite\\button_golden_aim_on");
-        sprGoldenAimOff = Resources.Load<Sprite>("sprite\\button_golden_aim_off");
+        sprGoldenAimOn = Resources.Load<Sprite>("sprite/button_golden_aim_on");
+        sprGoldenAimOff = Resources.Load<Sprite>("sprite/button_golden_aim_off");
         buttonGoldenAim = GameObject.Find("button_aim");
 
         // CanUseGoldenAim is read as a count; any nonzero value shows the "on" sprite.

@@ -41,10 +41,10 @@ public class BottomAHandler : MonoBehaviour
         stageMgrScript = stageMgr.GetComponent<StageManager>();
         dragBall = GameObject.Find("DragBall");
 
-        sprLighteningOn = Resources.Load<Sprite>("sprite\\button_lighting");
-        sprLighteningOff = Resources.Load<Sprite>("sprite\\button_lighting_off");
-        sprBallAddOn = Resources.Load<Sprite>("sprite\\button_balls");
-        sprBallAddOff = Resources.Load<Sprite>("sprite\\button_balls_off");
+        sprLighteningOn = Resources.Load<Sprite>("sprite/button_lighting");
+        sprLighteningOff = Resources.Load<Sprite>("sprite/button_lighting_off");
+        sprBallAddOn = Resources.Load<Sprite>("sprite/button_balls");
+        sprBallAddOff = Resources.Load<Sprite>("sprite/button_balls_off");
         buttonLightening = GameObject.Find("button_lighting");
         buttonBallAdd = GameObject.Find("button_balls");
 

@@ -571,6 +571,7 @@ public class DataManager : MonoBehaviour
 		GC.Collect();
 		Resources.UnloadUnusedAssets();
 		Application.CancelQuit();
+		PlayerPrefs.Save();
 
 		System.Diagnostics.Process.GetCurrentProcess().Kill();
 	}
@@ -693,6 +694,7 @@ public class DataManager : MonoBehaviour
 				
 				Debug.Log("app install 1st play, give default ruby:" + nRuby + ", lightening:" + nLightening + ", balladd:" + nBallAdd + ", bitBall:" + bitBalls + ", use:" + useBallIndex + ", c_best:" + nClassicBestScore);
 				Debug.Log("app install 1st play, give default del1:" + nDel1Line + ", lasergem:" + nLaserGem + ", defense:" + nDefense + ", bitEtc:" + bitEtcPass);
+				return;
 			}
 			
 			Debug.Log("device data load failed, trying to load from cloud...");
@@ -704,6 +706,7 @@ public class DataManager : MonoBehaviour
 					{
 						Debug.Log("cloud data is old format. give default to " + TORREREN_AppHelper.Instance.TORREREN_UserID);
 						GiveDefaultGoodsAndSave();
+						init_completed = true;
 					}
 					else
 					{

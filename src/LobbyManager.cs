@@ -177,11 +177,12 @@ public class LobbyManager : MonoBehaviour
 
             PlayerPrefs.SetInt("AttendDays", nContinueAttendCount);
 
+            nAttendDayToday = nContinueAttendCount;
             return nContinueAttendCount;
         }
 
-        // Stored only on repeat visits, so the attend button can reopen today's popup. After a
-        // new-day or first-launch result it keeps its default of 0.
+        // Stored on new-day and repeat visits, so the attend button can reopen today's popup. After
+        // a first-launch result it keeps its default of 0.
         nAttendDayToday = PlayerPrefs.GetInt("AttendDays", 1);
         return 0;
     }

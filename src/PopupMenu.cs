@@ -602,9 +602,9 @@ public class PopupMenu : MonoBehaviour
 			if (now_val < 0.0f) break;
 			yield return new WaitForSeconds(0.2f);
 		}
-		// A timeout (still 0) or a decline (2) counts as a stage fail. State 1 (shop open) and 3
-		// (paid) end the loop without failing.
-		if (stopCountdown == 0 || stopCountdown == 2) {
+		// A timeout (still 0) counts as a stage fail; a decline (2) has already failed it. State 1
+		// (shop open) and 3 (paid) end the loop without failing.
+		if (stopCountdown == 0) {
 			NoRemoving3lines ();
 		}
 	}

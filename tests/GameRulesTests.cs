@@ -93,6 +93,12 @@ public class GameRulesTests
 		Assert.Equal(100, sm.Shooter.numOfBalls);
 		Play.Shoot(0.3f, 2, 6);
 		Assert.Equal(50, sm.Shooter.numOfBalls);
+		Program.Run("tap -0.7 -6.6");
+		Program.Run("drag 0 -4 0.3 2");
+		Host.Run(0.2f);
+		Program.Run("tap 0 -7");	// recalled before the last ball is fired
+		Host.Run(3);
+		Assert.Equal(50, sm.Shooter.numOfBalls);
 	}
 
 	[Fact]

@@ -36,6 +36,7 @@ public class GameTests
 		Assert.Equal("0:0 0:0 10:1 10:2 10:1 10:2 10:1 0:0 0:0", Row(sm, 5));
 		Assert.Equal("x50", Balls());
 		Assert.Equal("ball3", GameObject.Find("Shooter").transform.GetChild(0).GetComponent<SpriteRenderer>().sprite.name);
+		Assert.Equal("item_lighting00", GameObject.Find("button_lighting").GetComponent<SpriteRenderer>().sprite.name);
 		Assert.True(Play.Active("PopupStart"));
 		Play.Click("WatchAdsRewardBall");
 		Host.Run(2);
@@ -145,10 +146,14 @@ public class GameTests
 			return;
 		}
 		if (answer == "refused") Play.Click("ButtonRemove3linesNo");
-		Host.Run(answer == "refused" ? 0.5f : 11);
+		Host.Run(answer == "refused" ? 0 : 11);
+		for (int f = 0; f < 60 && !Play.Active("ResultFail"); f++) Host.Run(1 / 60f);
 		Assert.True(Play.Active("ResultFail"));
 		Assert.False(Play.Active("PopupRemove3lines"));
 		Assert.Equal("STAGE - 95", Play.Get<UnityEngine.UI.Text>("TextStageFail").text);
+		Play.Click("ButtonFailRetry");	// the stage fails once: no fail screen comes back
+		Host.Run(1);
+		Assert.False(Play.Active("ResultFail"));
 	}
 
 	// Each booster: a stored item first, then its ruby price, then the shop; three of them once a turn.
@@ -258,8 +263,15 @@ public class GameTests
 		Assert.Equal(start, Board());
 		Assert.True(Play.Active("PopupStart"));
 		Play.Click("ButtonStart");
-		Program.Run("drag 0 -4 0.3 2");
+		Program.Run("drag 0 -4 -3 1");
 		Assert.Equal(StageStatus.ShotStarted, sm.Get_CurrStatus());
+		Host.Run(0.1f);
+		Play.Click("ButtonPause");
+		Play.Click("ButtonResume");	// in the same frame: the volley still fires its 50 balls once
+		Until(() => sm.Get_CurrStatus() == StageStatus.Ready);
+		Host.Run(1);
+		Assert.Equal(0, Flying());
+		Assert.Equal("x50", Balls());
 		Play.Click("ButtonPause");
 		Play.Click("ButtonQuit");
 		Play.Click("ButtonYes");

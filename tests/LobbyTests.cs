@@ -30,6 +30,12 @@ public class LobbyTests
 		Play.Start(Play.Data);
 		Assert.Equal(77, DataManager.Instance.GetRubyCount());
 		Assert.Equal("3", Txt("TextStarCount"));
+
+		// A cloud save in the old format: the defaults, and the lobby still opens.
+		foreach (string f in System.IO.Directory.GetFiles(Play.Data)) System.IO.File.Delete(f);
+		System.IO.File.WriteAllText(System.IO.Path.Combine(Play.Data, "cloudsave.txt"), "X");
+		Play.Start(Play.Data);
+		Assert.Equal(0, DataManager.Instance.GetRubyCount());
 	}
 
 	[Fact]
@@ -133,6 +139,9 @@ public class LobbyTests
 		Assert.False(Play.Active("ButtonAttendAds"));
 		Assert.Equal(20, DataManager.Instance.GetRubyCount());
 		Assert.Equal("20", Txt("TextRubyCount"));
+		Play.Click("ButtonAttendClose");
+		Play.Click("ButtonAttend");
+		Assert.True(Play.Active("Day1"));
 		Play.Click("ButtonAttendClose");
 
 		Play.Start(Play.Data);

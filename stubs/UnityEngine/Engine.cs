@@ -122,11 +122,11 @@ namespace UnityEngine
         public static T Load<T>(string path) where T : Object
         {
             string ext = Ext(typeof(T));
-            return ext == null ? null : (T)LoadFile(Path.Combine(Root, path.Replace('\\', '/') + ext), typeof(T));
+            return ext == null ? null : (T)LoadFile(Path.Combine(Root, path + ext), typeof(T));
         }
         public static T[] LoadAll<T>(string path) where T : Object
         {
-            string dir = Path.Combine(Root, path.Replace('\\', '/')), ext = Ext(typeof(T));
+            string dir = Path.Combine(Root, path), ext = Ext(typeof(T));
             if (ext == null || !Directory.Exists(dir)) return new T[0];
             return Directory.GetFiles(dir, "*" + ext).OrderBy(f => Path.GetFileName(f), StringComparer.Ordinal)
                 .Select(f => (T)LoadFile(f, typeof(T))).ToArray();

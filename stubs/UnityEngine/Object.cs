@@ -126,6 +126,7 @@ namespace UnityEngine
     {
         [NonSerialized] internal Action upd, fupd, lupd;
         public Coroutine StartCoroutine(IEnumerator routine) => Host.StartRoutine(this, routine);
+        public void StopAllCoroutines() => Host.StopRoutines(this);
         public void Invoke(string methodName, float time) => Host.invokes.Add(new Host.Pending { owner = this, method = methodName, due = Host.now + time });
         public void CancelInvoke() => Host.invokes.RemoveAll(p => p.owner == this);
         public void CancelInvoke(string methodName) => Host.invokes.RemoveAll(p => p.owner == this && p.method == methodName);
