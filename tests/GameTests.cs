@@ -15,7 +15,7 @@ public class GameTests
 	static int Markers() { return Host.Objects.Count(o => o.name == "BallTrack(Clone)" && o.transform.localScale.x == 1); }
 	static void Tap(float x, float y) { Program.Run(FormattableString.Invariant($"tap {x} {y}")); }
 
-	static void Until(Func<bool> done, float most = 30) { for (float t = 0; t < most && !done(); t += 0.1f) Host.Run(0.1f); Assert.True(done()); }
+	static void Until(Func<bool> done, float most = 30, float step = 0.1f) { for (float t = 0; t < most && !done(); t += step) Host.Run(step); Assert.True(done()); }
 
 	// A turn without play: shoot, recall at once (BottomB's recall button), wait for the turn end.
 	static void Turn() { Program.Run("drag 0 -4 -3 1"); Tap(0, -7); Host.Run(1.5f); }
@@ -146,9 +146,8 @@ public class GameTests
 			return;
 		}
 		if (answer == "refused") Play.Click("ButtonRemove3linesNo");
-		Host.Run(answer == "refused" ? 0 : 11);
-		for (int f = 0; f < 60 && !Play.Active("ResultFail"); f++) Host.Run(1 / 60f);
-		Assert.True(Play.Active("ResultFail"));
+		else Host.Run(11);
+		Until(() => Play.Active("ResultFail"), 1, 1 / 60f);	// frame by frame, to retry before a second fail could show
 		Assert.False(Play.Active("PopupRemove3lines"));
 		Assert.Equal("STAGE - 95", Play.Get<UnityEngine.UI.Text>("TextStageFail").text);
 		Play.Click("ButtonFailRetry");	// the stage fails once: no fail screen comes back
