@@ -758,15 +758,15 @@ public partial class BallMover : MonoBehaviour
     /// <returns>found point counts</returns>
     private int AdjustPointAwayFromCollider(Vector2 pntOrgStart, Vector2 pntOrgColl, RaycastHit2D usedHit, ref Vector2 newPntColl, ref Vector2 reflVec)
     {
-        GameObject theStage = usedHit.collider.gameObject;
-        int typeS = IsKindOfBlock(theStage);
+        GameObject theShape = usedHit.collider.gameObject;
+        int typeS = IsKindOfBlock(theShape);
         if (typeS == 0)
         {
             return 0;
         }
 
-        float shapeX = theStage.transform.position.x;
-        float shapeY = theStage.transform.position.y;
+        float shapeX = theShape.transform.position.x;
+        float shapeY = theShape.transform.position.y;
         float diffR = 0.48f;
         int rslt;
 
@@ -837,8 +837,7 @@ public partial class BallMover : MonoBehaviour
                 }
             }
 
-            // The -1 check runs only for results above 2. FindLineCircleIntersections is not
-            // shown, so what it returns is taken as given.
+            // The -1 check runs only for results above 2.
             if (rslt > 2)
             {
                 if ((newPntColl.x > shapeX - 0.48f && newPntColl.x < shapeX + 0.48f)
@@ -883,15 +882,13 @@ public partial class BallMover : MonoBehaviour
         hitOrigin = Physics2D.Raycast(theRay.origin, theRay.direction, 15, 0xff);
         // Hits that land in the crack between two neighbouring cells are moved onto the cell face
         // the ball actually meets. This happens before any contact point is computed.
-        int chkRslt = ProcessCheckAndModHitInCrack(theRay, ref hits1, ref hits2, ref hitOrigin, orignSide1, orignSide2);
+        ProcessCheckAndModHitInCrack(theRay, ref hits1, ref hits2, ref hitOrigin, orignSide1, orignSide2);
 
         // Gems are searched only up to the nearer side-ray hit, so a gem beyond the coming bounce
         // is not taken.
         DetectGemByRay(theRay, theRay.origin, hitOrigin.point, Mathf.Min(hits1.distance, hits2.distance));
 
         Vector2 ptnResult = Vector2.zero;
-        float diffX = Mathf.Abs(hits1.point.x - hits2.point.x);
-        float diffY = Mathf.Abs(hits1.point.y - hits2.point.y);
         Vector2 delta = hits1.point - hits2.point;
         int chkPosRes = 9999;
         // Both edge rays hit the same face of one object, so the contact lies on the line parallel
@@ -900,8 +897,7 @@ public partial class BallMover : MonoBehaviour
         {
             ptnResult = GetBallCollindingCenterPoint(theRay, hits1.point, hits2.point, hits2.normal);
             Vector2 acc = ptnResult - theRay.origin;
-            Vector2 tst = theRay.direction;
-            float dotCrit = Vector2.Dot(tst, acc.normalized);
+            float dotCrit = Vector2.Dot(theRay.direction, acc.normalized);
             collidingReflectVec = Vector2.Reflect(rayDir, hits1.normal);
             colliderObj = hits1.collider.gameObject;
             hitLastUsed = hitOrigin;
@@ -927,8 +923,7 @@ public partial class BallMover : MonoBehaviour
                 {
                     ptnResult = GetBallCollindingCenterPoint(theRay, hits1.point, hits2.point, hits2.normal);
                     Vector2 acc = ptnResult - theRay.origin;
-                    Vector2 tst = theRay.direction;
-                    float dotCrit = Vector2.Dot(tst, acc.normalized);
+                    float dotCrit = Vector2.Dot(theRay.direction, acc.normalized);
                     collidingReflectVec = Vector2.Reflect(rayDir, hits1.normal);
                     colliderObj = (hits1.distance < hits2.distance ? hits1.collider.gameObject : hits2.collider.gameObject);
                     hitLastUsed = hits1;
@@ -958,8 +953,7 @@ public partial class BallMover : MonoBehaviour
                     ptnResult = tmpNewPntColl;
                 }
                 Vector2 acc = ptnResult - theRay.origin;
-                Vector2 tst = theRay.direction;
-                float dotCrit = Vector2.Dot(tst, acc.normalized);
+                float dotCrit = Vector2.Dot(theRay.direction, acc.normalized);
                 if (dotCrit < 0 || !IsPointWallInside(ptnResult) || (chkPosRes = stageMgrScript.checkPosInBlockTriArea(ptnResult.x, ptnResult.y)) != 0)
                 {
                     Debug.Log("★Opps origin !! Pnt:" + ptnResult.x + "," + ptnResult.y + ", dot:" + dotCrit + ", chkPos:" + chkPosRes);
@@ -980,15 +974,14 @@ public partial class BallMover : MonoBehaviour
 
             if (!inlineHandled && !origHitted)
             {
-                bool isD2a3a = false;
-                bool ballGetStuck = false;
+                bool bothSidesTogether = false;
                 // Side hits whose distances differ by less than 30% of the radius mean the ball
                 // reaches both objects almost together. The other object is recorded in
                 // colliderObjAnother.
                 float diffXY = Mathf.Abs(hits1.distance - hits2.distance);
                 if (diffXY < (ballRadius * 0.3f))
                 {
-                    isD2a3a = true;
+                    bothSidesTogether = true;
                 }
                 // The nearer side ray decides which object is hit first. The contact is found
                 // where the far ray's path meets the near face, shifted by the radius.
@@ -1026,16 +1019,14 @@ public partial class BallMover : MonoBehaviour
                         hitLastUsed = hits2;
                     }
                     Vector2 acc = ptnResult - theRay.origin;
-                    Vector2 tst = theRay.direction;
-                    float dotCrit = Vector2.Dot(tst, acc.normalized);
+                    float dotCrit = Vector2.Dot(theRay.direction, acc.normalized);
                     // If the first choice fails validation, the pair is swapped and the other
                     // object is tried as the near one.
                     if (dotCrit < 0 || !IsPointWallInside(ptnResult) || (chkPosRes = stageMgrScript.checkPosInBlockTriArea(ptnResult.x, ptnResult.y)) != 0)
                     {
                         ptnResult = GetBallCollindingCenterPointIn2Obj(theRay, orignSide2, hits2, hits1);
                         acc = ptnResult - theRay.origin;
-                        tst = theRay.direction;
-                        dotCrit = Vector2.Dot(tst, acc.normalized);
+                        dotCrit = Vector2.Dot(theRay.direction, acc.normalized);
                         collidingReflectVec = Vector2.Reflect(rayDir, hits1.normal);
                         colliderObj = hits1.collider.gameObject;
                         hitLastUsed = hits1;
@@ -1077,14 +1068,12 @@ public partial class BallMover : MonoBehaviour
                         hitLastUsed = hits1;
                     }
                     Vector2 acc = ptnResult - theRay.origin;
-                    Vector2 tst = theRay.direction;
-                    float dotCrit = Vector2.Dot(tst, acc.normalized);
+                    float dotCrit = Vector2.Dot(theRay.direction, acc.normalized);
                     if (dotCrit < 0 || !IsPointWallInside(ptnResult) || (chkPosRes = stageMgrScript.checkPosInBlockTriArea(ptnResult.x, ptnResult.y)) != 0)
                     {
                         ptnResult = GetBallCollindingCenterPointIn2Obj(theRay, orignSide1, hits1, hits2);
                         acc = ptnResult - theRay.origin;
-                        tst = theRay.direction;
-                        dotCrit = Vector2.Dot(tst, acc.normalized);
+                        dotCrit = Vector2.Dot(theRay.direction, acc.normalized);
                         collidingReflectVec = Vector2.Reflect(rayDir, hits2.normal);
                         colliderObj = hits2.collider.gameObject;
                         hitLastUsed = hits2;
@@ -1096,7 +1085,7 @@ public partial class BallMover : MonoBehaviour
                     }
                 }
 
-                if (isD2a3a)
+                if (bothSidesTogether)
                 {
                     if (colliderObj == hits1.collider.gameObject)
                     {
@@ -1217,7 +1206,6 @@ public partial class BallMover : MonoBehaviour
         wRightScript = wallRight.GetComponent<WallRight>();
         wLeftScript = wallLeft.GetComponent<WallLeft>();
 
-        Vector3 tmpChildRot = transform.GetChild(0).transform.eulerAngles;
         transform.GetChild(0).transform.eulerAngles = Vector3.zero;
 
         ballRadius = stageMgrScript.GetBallRadius();
@@ -1327,7 +1315,6 @@ public partial class BallMover : MonoBehaviour
         bool gemCheck = false;
 
         Vector3 oldPos = transform.position;
-        Vector3 oldAngle = transform.eulerAngles;
         // The ball moves blindly along transform.up each step. Contact is found by checking
         // whether it has passed collidingPoint on one axis, not by physics callbacks.
         transform.position += transform.up * Time.deltaTime * speed;
@@ -1485,13 +1472,11 @@ public partial class BallMover : MonoBehaviour
             // the heading.
             Vector3 tmpChildRot = transform.GetChild(0).transform.eulerAngles;
             transform.up = collidingReflectVec;
-            bool newDeltaStyle = false;
             // Only already-spinning balls get the angle nudge. On odd frames, a bounce in a narrow
             // band near the axis is pushed by 0, 12 or 24 degrees so the ball does not stay in a
             // shallow loop.
             if (spriteRotating)
             {
-                Vector3 tmpSave = transform.eulerAngles;
                 float fakeVal = fakeRandomAngleZ2(frameCnt);
                 float newAngle = transform.eulerAngles.z + fakeVal;
                 // The nudged angle is wrapped into [0, 360). For example, 350 + 24 = 374 becomes
@@ -1509,7 +1494,6 @@ public partial class BallMover : MonoBehaviour
                 // happened. Otherwise the exact reflection from CheckRay is kept.
                 if ((fakeVal < -0.1f) || 0.1f < fakeVal)
                 {
-                    newDeltaStyle = true;
                     transform.eulerAngles = new Vector3(0f, 0f, newAngle);
                     collidingReflectVec = new Vector3(-Mathf.Sin(newAngle * 3.1416f / 180), Mathf.Cos(newAngle * 3.1416f / 180), -0.02f);
                 }
