@@ -303,8 +303,8 @@ public class BallShooter : MonoBehaviour {
 
 		// Changes under 0.2 degrees skip the redraw to avoid rebuilding the track each drag frame.
 		// The starting value 180 is in the rejected range, so the first valid angle always draws.
-		float kind = Mathf.Abs(givenAngle - trackAngle);
-		if (kind < 0.2f)
+		float angleChange = Mathf.Abs(givenAngle - trackAngle);
+		if (angleChange < 0.2f)
 			return;
 
 		trackAngle = givenAngle;
@@ -375,7 +375,6 @@ public class BallShooter : MonoBehaviour {
 				// Dots are spaced 0.5 apart, so a leg of length 3.2 gives 6 dots.
 				float numBalls = distance * 2;
 				int n_numBalls = (int)numBalls;
-				float extraNum = numBalls - n_numBalls;
 				if (n == 3 && n_numBalls > 5)
 					n_numBalls = 5;
 				for (; n_numBalls > 0; n_numBalls--) {

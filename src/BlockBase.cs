@@ -118,7 +118,7 @@ public class BlockBase : MonoBehaviour {
 	// BallMover에 의해 호출.. 공이 이 블럭을 맞췄거나, 다른 블럭을 맞췄을 때.
 	public void RemoveBall(GameObject theBall) {
 		// Removing a ball that is not in the list does nothing.
-		bool found = BallsTargetingMe.Remove(theBall);
+		BallsTargetingMe.Remove(theBall);
 	}
 
 

@@ -81,8 +81,7 @@ public class DataManager : MonoBehaviour
 			num_passed_days_since_app_install = 0;
 		} else {
 			DateTime oldDate = DateTime.Parse(appInstallDate);
-			int numPassedDays = (int)(todayDate - oldDate).TotalDays;
-			num_passed_days_since_app_install = numPassedDays;
+			num_passed_days_since_app_install = (int)(todayDate - oldDate).TotalDays;
 		}
 		
 		//영상보고 루비 받은 횟수
@@ -204,7 +203,7 @@ public class DataManager : MonoBehaviour
 
 		if (PlayerPrefs.GetInt("LogoFirst", 0) == 0) {
 			PlayerPrefs.SetInt("LogoFirst", 1);
-			Instance.LogEvent("" + "Logo_First");
+			LogEvent("Logo_First");
 			DoAppsFlyerTrackRichEvent("first_splash", String.Empty);
 		}
 		LogEvent("Logo");
@@ -303,7 +302,6 @@ public class DataManager : MonoBehaviour
 		if (_ckResult == TORREREN_AppHelper.PurchaseResult.OK && _UnFinish != null)
 		{
 			string unfinProduct = _UnFinish.definition.id;
-			string unfinPaymentKey = _UnFinish.receipt;
 	        Debug.Log("unfinished purchase. product:" + unfinProduct);
 			TORREREN_AppHelper.Instance.IAP_FinishPurchase(unfinProduct);
 		}
@@ -316,7 +314,6 @@ public class DataManager : MonoBehaviour
 			if (_iapResult == TORREREN_AppHelper.PurchaseResult.OK)
 			{
 				string productKey = _data.definition.id;
-				string paymentKey = _data.receipt;
 				TORREREN_AppHelper.Instance.IAP_FinishPurchase(productKey);
 				Debug.Log("buy result ok. product:" + productID);
 			}

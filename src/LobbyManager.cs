@@ -77,8 +77,8 @@ public class LobbyManager : MonoBehaviour
 		{
 			// The cast to float before dividing keeps the ratio fractional. 768x1024 gives 0.75,
 			// which is inside the 0.748 to 0.752 band.
-			float fRatio = (float)(Screen.width/(float)Screen.height);
-			if ( (Screen.height < 1280) || ((fRatio > (float)0.748f) && (fRatio < (float)0.752f)) ) 			// 3:4 fixed raito
+			float fRatio = Screen.width/(float)Screen.height;
+			if ( (Screen.height < 1280) || ((fRatio > 0.748f) && (fRatio < 0.752f)) ) 			// 3:4 fixed raito
 			{
 				Shop.gameObject.transform.localPosition = new Vector3(0,450,0);
 				Shop.gameObject.transform.localScale = new Vector3(0.72f, 0.72f, 1);

@@ -147,7 +147,7 @@ public class PopupMenu : MonoBehaviour
 		popUpShopGoldenAim.SetActive(false);
 
 		// Only near-3:4 screens (width/height about 0.75) shrink the yes/no popup, to 85%.
-		float ratio = (float)Screen.width / (float)Screen.height;
+		float ratio = (float)Screen.width / Screen.height;
 		if(0.748f < ratio && ratio < 0.752f) {
 			popUpYesNo.transform.localScale = new Vector3(0.85f, 0.85f, 1);
 		}
@@ -532,7 +532,7 @@ public class PopupMenu : MonoBehaviour
 		btnAdsBonusBallEffect.SetActive (false);
 
 		// This call draws the reward. The returned value is not shown on the button from here.
-		int NumAdsBonusBallReward = stageMgrScript.DiceRewardBallNum ();
+		stageMgrScript.DiceRewardBallNum ();
 
 		btnAdsBonusBallStep2.SetActive (true);
 	}
@@ -597,7 +597,7 @@ public class PopupMenu : MonoBehaviour
 		while(true) {
 			// Any nonzero state stops the loop, and gauge_count is left where it was.
 			if (stopCountdown != 0) break;
-			float now_val = 1.0f - ((float)0.02 * (++gauge_count));
+			float now_val = 1.0f - (0.02f * (++gauge_count));
 			countdownGauge.GetComponent<Image>().fillAmount = now_val;
 			if (now_val < 0.0f) break;
 			yield return new WaitForSeconds(0.2f);
@@ -768,16 +768,15 @@ public class PopupMenu : MonoBehaviour
 	}
 
 	/// <summary>
-	/// This local shadows the field, so the numTotalRuby used by YesRemoving3lines is not changed
-	/// here.
+	/// The field numTotalRuby used by YesRemoving3lines is not changed here.
 	/// </summary>
 	public void RefreshPopupRubyNum()
 	{
-		int numTotalRuby = DataManager.Instance.GetRubyCount();
-		textRubyNumClear.text = string.Empty + numTotalRuby;
-		textRubyNumFail.text = string.Empty + numTotalRuby;
-        textRubyNum100balls.text = string.Empty + numTotalRuby;
-		textRubyNumClassic.text = string.Empty + numTotalRuby;
+		int numRuby = DataManager.Instance.GetRubyCount();
+		textRubyNumClear.text = string.Empty + numRuby;
+		textRubyNumFail.text = string.Empty + numRuby;
+        textRubyNum100balls.text = string.Empty + numRuby;
+		textRubyNumClassic.text = string.Empty + numRuby;
 		SetTextTodayViewCount();
 	}
 

@@ -96,11 +96,11 @@ public class SharedData : MonoBehaviour
 	
 	private int	ReadScores(string _pathScore)
 	{
-		string[] myFile1 = File.ReadAllLines(_pathScore);
+		string[] lines = File.ReadAllLines(_pathScore);
 
-		int numScores = myFile1.Length;
+		int numScores = lines.Length;
 		for(int i=0; i<numScores; ++i) {
-			string[] myData = myFile1[i].Split(' ');
+			string[] myData = lines[i].Split(' ');
 			// Stops at the first line with fewer than two fields, so later lines are ignored.
 			if( myData.Length < 2 ) {
 				break;
@@ -178,8 +178,7 @@ public class SharedData : MonoBehaviour
                 return;
 
             nLastStage = last;
-			string a = "" + last;
-			File.WriteAllText(strPathLast, a);
+			File.WriteAllText(strPathLast, "" + last);
 		}catch(Exception) {
 
 		}
