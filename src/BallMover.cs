@@ -303,7 +303,7 @@ public partial class BallMover : MonoBehaviour
                 int theCellInt;
                 int cellRowZ = Mathf.FloorToInt(ftY);
                 GameObject posObjFloor = stageMgrScript.getCellInfo(idxX, cellRowZ, out theCellInt);
-                if (theCellInt > 20)
+                if (theCellInt > (int)ObjType.GemStart)
                 {
                     // The cell where the walk starts is direction-checked, so a gem behind the
                     // ball is not taken.
@@ -316,7 +316,7 @@ public partial class BallMover : MonoBehaviour
 
                 cellRowZ = Mathf.CeilToInt(ftY);
                 GameObject posObjCeil = stageMgrScript.getCellInfo(idxX, cellRowZ, out theCellInt);
-                if (theCellInt > 20)
+                if (theCellInt > (int)ObjType.GemStart)
                 {
                     float distChk = checkDistDirRayAndPoint(ray, rayStartPnt, rayHitPnt, idxX, cellRowZ, idxX == ridxSX);
                     if (distChk < (0.22f + ballRadius))
@@ -366,7 +366,7 @@ public partial class BallMover : MonoBehaviour
                 int theCellInt;
                 int cellColX = Mathf.FloorToInt(ftX);
                 GameObject posObjFloor = stageMgrScript.getCellInfo(cellColX, idxY, out theCellInt);
-                if (theCellInt > 20)
+                if (theCellInt > (int)ObjType.GemStart)
                 {
                     float distChk = checkDistDirRayAndPoint(ray, rayStartPnt, rayHitPnt, cellColX, idxY, idxY == ridxSY);
                     if (distChk < (0.22f + ballRadius))
@@ -377,7 +377,7 @@ public partial class BallMover : MonoBehaviour
 
                 cellColX = Mathf.CeilToInt(ftX);
                 GameObject posObjCeil = stageMgrScript.getCellInfo(cellColX, idxY, out theCellInt);
-                if (theCellInt > 20)
+                if (theCellInt > (int)ObjType.GemStart)
                 {
                     float distChk = checkDistDirRayAndPoint(ray, rayStartPnt, rayHitPnt, cellColX, idxY, idxY == ridxSY);
                     if (distChk < (0.22f + ballRadius))
@@ -616,7 +616,7 @@ public partial class BallMover : MonoBehaviour
         cellColl = stageMgrScript.getCellInfo(rIdxA, rIdxB, out cellTypeA);
         // Only cells of value 1 to 20 count as neighbours. Empty cells and gems (above 20) leave
         // the hit unchanged.
-        if (cellTypeA < 1 || cellTypeA > 20)
+        if (cellTypeA < 1 || cellTypeA > (int)ObjType.GemStart)
         {
             return 0;
         }

@@ -124,7 +124,7 @@ public class StageManager : MonoBehaviour {
 
 	// ---- grid ---------------------------------------------------------
 
-	bool IsBlock(int v) { return v > 0 && v < 15; }
+	bool IsBlock(int v) { return v > 0 && v < (int)ObjType.RectDefense; }
 
 	public GameObject getCellInfo(int x, int y, out int value) {
 		value = 0;
@@ -140,12 +140,12 @@ public class StageManager : MonoBehaviour {
 		for (int cx = rx - 1; cx <= rx + 1; cx++) for (int cy = ry - 1; cy <= ry + 1; cy++) {
 			int v;
 			getCellInfo(cx, cy, out v);
-			if (v == 0 || v > 20)
+			if (v == 0 || v > (int)ObjType.GemStart)
 				continue;
 			Vector2 p = new Vector2(x - cx, y - cy);
 			Vector2 q = new Vector2(Mathf.Clamp(p.x, -0.48f, 0.48f), Mathf.Clamp(p.y, -0.48f, 0.48f));	// 사각형에서 가장 가까운 점
-			Vector2 n = new Vector2(v == 1 || v == 4 ? -1 : 1, v < 3 ? 1 : -1);	// 삼각형의 채워진 쪽
-			if (v < 5 && Vector2.Dot(q, n) < 0) {	// 그 점이 빈 쪽이면 가장 가까운 점은 대각선 위
+			Vector2 n = new Vector2(v == (int)ObjType.Tri1 || v == (int)ObjType.Tri4 ? -1 : 1, v <= (int)ObjType.Tri2 ? 1 : -1);	// 삼각형의 채워진 쪽
+			if (v <= (int)ObjType.Tri4 && Vector2.Dot(q, n) < 0) {	// 그 점이 빈 쪽이면 가장 가까운 점은 대각선 위
 				Vector2 d = new Vector2(n.y, -n.x);
 				q = d * Mathf.Clamp(Vector2.Dot(p, d) / 2, -0.48f, 0.48f);
 			}
@@ -157,7 +157,7 @@ public class StageManager : MonoBehaviour {
 
 	public int GetNumOfGems() {
 		int n = 0;
-		foreach (int v in cellVal) if (v > 20) n++;
+		foreach (int v in cellVal) if (v > (int)ObjType.GemStart) n++;
 		return n;
 	}
 
@@ -168,18 +168,18 @@ public class StageManager : MonoBehaviour {
 	}
 
 	GameObject PrefabOf(int v) {
-		switch (v) {
-			case 1: return Tri1;
-			case 2: return Tri2;
-			case 3: return Tri3;
-			case 4: return Tri4;
-			case 10: return Block;
-			case 15: return Def_block;
-			case 21: return Gem_21_h;
-			case 22: return Gem_22_v;
-			case 23: return Gem_23_c;
-			case 27: return Gem_27_a;
-			case 28: return Gem_28_b;
+		switch ((ObjType)v) {
+			case ObjType.Tri1: return Tri1;
+			case ObjType.Tri2: return Tri2;
+			case ObjType.Tri3: return Tri3;
+			case ObjType.Tri4: return Tri4;
+			case ObjType.Rect: return Block;
+			case ObjType.RectDefense: return Def_block;
+			case ObjType.GemHorz: return Gem_21_h;
+			case ObjType.GemVert: return Gem_22_v;
+			case ObjType.GemCross: return Gem_23_c;
+			case ObjType.GemAngle: return Gem_27_a;
+			case ObjType.GemBall: return Gem_28_b;
 		}
 		return BombBlock;
 	}
@@ -213,7 +213,7 @@ public class StageManager : MonoBehaviour {
 			for (int iy = 5; iy < H; iy++) for (int ix = 0; ix < W; ix++)
 				if (Random.Range(0, 2) == 0) {
 					int life = Random.Range(10, 60);
-					MakeCell(ix, iy, 10, life, life);
+					MakeCell(ix, iy, (int)ObjType.Rect, life, life);
 				}
 		} else {
 			string[] lines = Resources.Load<TextAsset>("stage/" + stage).text.Split('\n');
@@ -236,11 +236,11 @@ public class StageManager : MonoBehaviour {
 	void GenClassicRow(int life) {
 		List<int> empty = new List<int>();
 		for (int ix = 0; ix < W; ix++) {
-			if (Random.Range(0, 2) == 0) MakeCell(ix, H - 1, 10, life, life);
+			if (Random.Range(0, 2) == 0) MakeCell(ix, H - 1, (int)ObjType.Rect, life, life);
 			else empty.Add(ix);
 		}
 		if (empty.Count > 0)
-			MakeCell(empty[Random.Range(0, empty.Count)], H - 1, 28, 0, 0);
+			MakeCell(empty[Random.Range(0, empty.Count)], H - 1, (int)ObjType.GemBall, 0, 0);
 	}
 
 	// ---- blocks, gems -------------------------------------------------
@@ -285,21 +285,21 @@ public class StageManager : MonoBehaviour {
 
 	// 11 가로줄, 12 세로줄, 13 둘 다, 14 주변 8칸
 	public void BlockBombed(GameObject bomb) {
-		int v = diedValue;	// BlockDie가 바로 전에 이 폭탄의 값을 남겼다
+		ObjType v = (ObjType)diedValue;	// BlockDie가 바로 전에 이 폭탄의 값을 남겼다
 		int ix = Mathf.RoundToInt(bomb.transform.position.x) + 4, iy = Mathf.RoundToInt(bomb.transform.position.y) + 5;
-		HitCells((x, y) => ((v == 11 || v == 13) && y == iy) || ((v == 12 || v == 13) && x == ix)
-			|| (v == 14 && Mathf.Abs(x - ix) <= 1 && Mathf.Abs(y - iy) <= 1), true);
+		HitCells((x, y) => ((v == ObjType.RectHorz || v == ObjType.RectCross) && y == iy) || ((v == ObjType.RectVert || v == ObjType.RectCross) && x == ix)
+			|| (v == ObjType.RectNeigb && Mathf.Abs(x - ix) <= 1 && Mathf.Abs(y - iy) <= 1), true);
 	}
 
 	public void GemTouched(GameObject gem) {
 		int ix = Mathf.RoundToInt(gem.transform.position.x) + 4, iy = Mathf.RoundToInt(gem.transform.position.y) + 5;
-		int v = cellVal[ix, iy];
-		if (v == 28) {
+		ObjType v = (ObjType)cellVal[ix, iy];
+		if (v == ObjType.GemBall) {
 			Shooter.AddBalls(1);
 			ClearCell(ix, iy);
-		} else if (v >= 21 && v <= 23) {
+		} else if (v >= ObjType.GemHorz && v <= ObjType.GemCross) {
 			if (!usedGems.Contains(gem)) usedGems.Add(gem);
-			HitCells((x, y) => (v != 22 && y == iy) || (v != 21 && x == ix), false);
+			HitCells((x, y) => (v != ObjType.GemVert && y == iy) || (v != ObjType.GemHorz && x == ix), false);
 		}
 	}
 
@@ -314,7 +314,7 @@ public class StageManager : MonoBehaviour {
 			return;
 		}
 		for (int ix = 0; ix < W; ix++) for (int iy = 0; iy < H; iy++)
-			if (cellVal[ix, iy] == 15 || usedGems.Contains(cellObj[ix, iy])) ClearCell(ix, iy);
+			if (cellVal[ix, iy] == (int)ObjType.RectDefense || usedGems.Contains(cellObj[ix, iy])) ClearCell(ix, iy);
 		usedGems.Clear();
 
 		for (int iy = 0; iy < H; iy++) for (int ix = 0; ix < W; ix++) {
@@ -333,7 +333,7 @@ public class StageManager : MonoBehaviour {
 
 		bool reached = false;
 		for (int ix = 0; ix < W; ix++) {
-			if (cellVal[ix, 0] > 20) ClearCell(ix, 0);
+			if (cellVal[ix, 0] > (int)ObjType.GemStart) ClearCell(ix, 0);
 			if (IsBlock(cellVal[ix, 0])) reached = true;
 		}
 		if (reached) {
@@ -496,7 +496,7 @@ public class StageManager : MonoBehaviour {
 			if (cellVal[x, y] == 0) empty.Add(x * H + y);
 		if (empty.Count > 0) {
 			int c = empty[Random.Range(0, empty.Count)];
-			MakeCell(c / H, c % H, 23, 0, 0);
+			MakeCell(c / H, c % H, (int)ObjType.GemCross, 0, 0);
 		}
 	}
 
@@ -507,7 +507,7 @@ public class StageManager : MonoBehaviour {
 		usedDefense = true;
 		for (int x = 0; x < W; x++)
 			if (cellVal[x, 0] == 0 && Mathf.Abs(x - 4 - Shooter.transform.position.x) > 0.48f + GetBallRadius() + 0.01f)
-				MakeCell(x, 0, 15, 0, 0);
+				MakeCell(x, 0, (int)ObjType.RectDefense, 0, 0);
 	}
 
 	public int DiceRewardBallNum() {
