@@ -301,27 +301,27 @@ public partial class BallMover : MonoBehaviour
                 float distFloor = 999;
                 float distCeil = 999;
                 int theCellInt;
-                int cellRowZ = Mathf.FloorToInt(ftY);
-                GameObject posObjFloor = stageMgrScript.getCellInfo(idxX, cellRowZ, out theCellInt);
+                int cellRowY = Mathf.FloorToInt(ftY);
+                GameObject posObjFloor = stageMgrScript.getCellInfo(idxX, cellRowY, out theCellInt);
                 if (theCellInt > (int)ObjType.GemStart)
                 {
                     // The cell where the walk starts is direction-checked, so a gem behind the
                     // ball is not taken.
-                    float distChk = checkDistDirRayAndPoint(ray, rayStartPnt, rayHitPnt, idxX, cellRowZ, idxX == ridxSX);
+                    float distChk = checkDistDirRayAndPoint(ray, rayStartPnt, rayHitPnt, idxX, cellRowY, idxX == ridxSX);
                     if (distChk < (0.22f + ballRadius))
                     {
-                        distFloor = Vector2.Distance(rayStartPnt, new Vector2(idxX, cellRowZ));
+                        distFloor = Vector2.Distance(rayStartPnt, new Vector2(idxX, cellRowY));
                     }
                 }
 
-                cellRowZ = Mathf.CeilToInt(ftY);
-                GameObject posObjCeil = stageMgrScript.getCellInfo(idxX, cellRowZ, out theCellInt);
+                cellRowY = Mathf.CeilToInt(ftY);
+                GameObject posObjCeil = stageMgrScript.getCellInfo(idxX, cellRowY, out theCellInt);
                 if (theCellInt > (int)ObjType.GemStart)
                 {
-                    float distChk = checkDistDirRayAndPoint(ray, rayStartPnt, rayHitPnt, idxX, cellRowZ, idxX == ridxSX);
+                    float distChk = checkDistDirRayAndPoint(ray, rayStartPnt, rayHitPnt, idxX, cellRowY, idxX == ridxSX);
                     if (distChk < (0.22f + ballRadius))
                     {
-                        distCeil = Vector2.Distance(rayStartPnt, new Vector2(idxX, cellRowZ));
+                        distCeil = Vector2.Distance(rayStartPnt, new Vector2(idxX, cellRowY));
                     }
                 }
 
@@ -407,7 +407,7 @@ public partial class BallMover : MonoBehaviour
     }
 
     //  how: 1- to check X alignment
-    //          2- to check Z alignment
+    //          2- to check Y alignment
     //          3- to check same triangle index
     // retrun 0 : false
     //      1-3 : align
